@@ -42,7 +42,7 @@ namespace dralavex {
             Runtime.PythonDLL = PythonPaths.k_DllLocation;
 
             // Initialize
-            PythonEngine.Initialize(setSysArgv: true, initSigs: false, mode: ShutdownMode.ReloadModule);
+            PythonEngine.Initialize(setSysArgv: true, initSigs: false);
             // Start up!
 	        threadState = PythonEngine.BeginAllowThreads();
 
@@ -79,7 +79,7 @@ namespace dralavex {
 			scriptSystem.StopUpdating();
 			scriptSystem.QuitAllScriptsImmediately();
 			PythonEngine.EndAllowThreads(threadState);
-			PythonEngine.Shutdown(mode: ShutdownMode.ReloadModule);
+			PythonEngine.Shutdown();
 		}
 
 		#region Handle Requests
@@ -206,9 +206,7 @@ namespace dralavex {
 			}
 
 			public void WriteInput(string input) {
-				// Unlike the other members, this does not check for a null script system, so
-				// calling it before Initialize throws.
-				scriptSystem.WriteInput(input);
+				scriptSystem?.WriteInput(input);
 			}
 		}
     }

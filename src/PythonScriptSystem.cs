@@ -405,6 +405,7 @@ namespace dralavex {
 				// appended at the end of the buffer while the script still reads from where it
 				// left off.
 				PyObject initialPosition = data.buffer.tell();
+				data.buffer.seek(0, 2);
 				data.write(input);
 				data.buffer.seek(initialPosition);
 			}
