@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using UnityEngine;
 
 namespace dralavex.Example {
 	/// <summary>
@@ -14,8 +15,14 @@ namespace dralavex.Example {
 				.OrderByDescending(file => file)
 				.FirstOrDefault();
 
-		public static void WriteSettings(string settingsFile, string pythonDll, string pythonPath) {
-			File.WriteAllText(settingsFile, JsonSerializer.Serialize(new { pythonPath, pythonDll }));
+		/// <summary>
+		/// Where PythonPaths reads the setting.
+		/// </summary>
+		public static string SettingsFile => Application.streamingAssetsPath + @"\Python\python-location.json";
+
+		public static void WriteSettings(string pythonDll, string pythonPath) {
+			Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
+			File.WriteAllText(SettingsFile, JsonSerializer.Serialize(new { pythonPath, pythonDll }));
 		}
 	}
 }

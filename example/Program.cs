@@ -21,16 +21,14 @@ namespace dralavex.Example {
 				return 2;
 			}
 
-			var settingsFile = Application.streamingAssetsPath + @"\Python\python-location.json";
-			if (!File.Exists(settingsFile) && HostPython.FindLibPython() is string libPython) {
-				Directory.CreateDirectory(Path.GetDirectoryName(settingsFile));
-				HostPython.WriteSettings(settingsFile, libPython, Path.GetDirectoryName(libPython));
+			if (!File.Exists(HostPython.SettingsFile) && HostPython.FindLibPython() is string libPython) {
+				HostPython.WriteSettings(libPython, Path.GetDirectoryName(libPython));
 			}
 
 			IScriptingRuntime runtime = new PythonRuntime.I();
 			runtime.Initialize(Console.WriteLine, error => Console.Error.WriteLine($"{error.message}\n{error.fullText}"));
 			if (!runtime.IsInitialized) {
-				Console.Error.WriteLine($"Python did not start: set pythonDll and pythonPath in {settingsFile}");
+				Console.Error.WriteLine($"Python did not start: set pythonDll and pythonPath in {HostPython.SettingsFile}");
 				return 1;
 			}
 
@@ -46,6 +44,7 @@ namespace dralavex.Example {
 		/// </summary>
 		static int RunScript(IScriptingRuntime runtime, string path) {
 			var done = false;
+			var stopped = false;
 			var handle = runtime.StartScript(Path.GetFullPath(path), _ => done = true);
 			var lines = new BlockingCollection<string>();
 			new Thread(() => {
@@ -60,7 +59,8 @@ namespace dralavex.Example {
 				while (lines.TryTake(out var line)) {
 					runtime.WriteInput(line + "\n");
 				}
-				if (lines.IsCompleted) {
+				if (lines.IsCompleted && !stopped) {
+					stopped = true;
 					runtime.StopScript(handle.Value);
 				}
 				Routine.RunFrame();

@@ -1,4 +1,5 @@
 using System.IO;
+using dralavex.Example;
 using UnityEngine;
 using Xunit;
 
@@ -13,13 +14,11 @@ namespace dralavex.Tests {
 
 		[Fact]
 		public void SettingsAreWrittenWhenMissingThenReadWithPersistentPathExpanded() {
-			var settingsFile = Application.streamingAssetsPath + @"\Python\python-location.json";
-
 			PythonPaths.LoadPythonLocation();
-			Assert.True(File.Exists(settingsFile));
+			Assert.True(File.Exists(HostPython.SettingsFile));
 			Assert.Equal(PythonPaths.installationParentDirectory + @"\python-3.9.6-embed-amd64\python39.dll", PythonPaths.k_DllLocation);
 
-			File.WriteAllText(settingsFile, "{\"pythonPath\":\"%PERSISTENTDATAPATH%/py\",\"pythonDll\":\"/lib/libpython3.so\"}");
+			File.WriteAllText(HostPython.SettingsFile, "{\"pythonPath\":\"%PERSISTENTDATAPATH%/py\",\"pythonDll\":\"/lib/libpython3.so\"}");
 			PythonPaths.LoadPythonLocation();
 			Assert.Equal(Application.persistentDataPath + "/py", PythonPaths.k_InterperterLocation);
 			Assert.Equal("/lib/libpython3.so", PythonPaths.k_DllLocation);

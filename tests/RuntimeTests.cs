@@ -47,8 +47,7 @@ namespace dralavex.Tests {
 		}
 
 		static void WriteSettings(string pythonDll) {
-			HostPython.WriteSettings(Application.streamingAssetsPath + @"\Python\python-location.json",
-				pythonDll, Directory.CreateDirectory(Path.Combine(Root, "interpreter")).FullName);
+			HostPython.WriteSettings(pythonDll, Directory.CreateDirectory(Path.Combine(Root, "interpreter")).FullName);
 			PythonPaths.LoadPythonLocation();
 		}
 
