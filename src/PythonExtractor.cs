@@ -25,12 +25,12 @@ namespace dralavex {
                 if (Directory.GetDirectories(uncompressedDest).Any(s => s.Contains("python-3.9.6-embed-amd64"))) {
                     return false;
                 }
-                // Any failure here, such as a missing archive, is swallowed and reported only as
-                // false.
+                // Any failure here, such as a missing archive, is logged and reported as false.
                 ZipFile.ExtractToDirectory(compressedSrc, uncompressedDest);
                 return true;
             }
-            catch (Exception) {
+            catch (Exception e) {
+                Debug.LogError($"[PythonExtractor] Could not extract Python: {e.Message}");
                 return false;
             }
         }

@@ -30,7 +30,7 @@ namespace dralavex {
 
         public static void Initialize(Action<string> logDelegate, Action<ErrorInfo> errorDelegate) {
             // A missing DLL triggers extraction; if extraction fails or finds an existing folder,
-            // initialization quietly stops and IsInitialized stays false.
+            // initialization stops and IsInitialized stays false.
             if (!File.Exists(PythonPaths.k_DllLocation)) {
 	            var success = PythonExtractor.ExtractPython();
 	            if (!success) {

@@ -124,9 +124,19 @@ namespace dralavex {
 			/// </summary>
 			public void DoJob(PythonScriptSystem system, Handle handle, Script script) {
 				var task = codeSource.ContinueWith(
-					(t,path) => script.workList.Enqueue(PythonScriptSystem.JobFactory.ImportJob(t.Result, (string) path)), 
+					(t,path) => {
+						if (t.IsFaulted) {
+							// A source that cannot be read is reported and the script removed.
+							var e = t.Exception.GetBaseException();
+							system.m_FullErrorBuffer.Enqueue(new ErrorInfo(e.Message, $"{e.Message}\nin File: {path}\n"));
+							script.workList.Enqueue(PythonScriptSystem.JobFactory.RemoveJob());
+						} else {
+							script.workList.Enqueue(PythonScriptSystem.JobFactory.ImportJob(t.Result, (string) path));
+						}
+					}, 
 						filePath);
 				script.state.jobInfo.task = task;
+				script.state.jobInfo.startTime = Time.time;
 				// The code source must be an unstarted Task, since Start throws on a task that is
 				// already running or finished.
 				codeSource.Start();
@@ -231,7 +241,7 @@ namespace dralavex {
 		private class Script {
 			public ScriptState state;
 			public PyModule scope; 
-			public Queue<IJob> workList;
+			public ConcurrentQueue<IJob> workList;
 			public Action<Handle> OnExitContinuation;
 			public static ulong taskId;
 
@@ -250,7 +260,7 @@ namespace dralavex {
 					scope.Set("__name__", "__main__");
 				}
 				state = ScriptState.Create();
-				workList = new Queue<IJob>();
+				workList = new ConcurrentQueue<IJob>();
 				mainThreadTasks = new ConcurrentDictionary<ulong, IEnumerator>();
 				signalValue = 0;
 				quitResponse = ScriptQuitResponse.CloseImmediately;

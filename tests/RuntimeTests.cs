@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using BeauCast;
 using BeauRoutine;
 using dralavex.Example;
@@ -127,6 +128,10 @@ namespace dralavex.Tests {
 			FramesUntil(() => Errors.Count == 2);
 			Assert.Contains(Errors, e => e.fullText.Contains($"in File: script{s_ScriptCount - 1}.py"));
 			Assert.Contains(Errors, e => e.fullText.Contains("in fail") && e.message.Contains("lost"));
+
+			var missing = Runtime.StartScript(Path.Combine(Root, "missing.py"), handle => Completed.Add(handle)).Value;
+			FramesUntil(() => Completed.Contains(missing) && Errors.Count == 3);
+			Assert.Contains("missing.py", Errors[2].fullText);
 		}
 
 		[Fact]
@@ -168,6 +173,12 @@ namespace dralavex.Tests {
 				var handle = Run(Loop);
 				FramesUntil(() => Completed.Contains(handle));
 				Assert.Equal("interrupt error", Assert.Single(Errors).message);
+
+				// Past the stage's timeout in game time, a slow read still gets the whole timeout.
+				var slow = (ScriptHandle) PythonRuntime.scriptSystem.StartScript(
+					new Task<string>(() => { Thread.Sleep(300); return "print('loaded')\n"; }), "slow.py", h => Completed.Add((ScriptHandle) h));
+				FramesUntil(() => Log.Contains("loaded") || Completed.Contains(slow));
+				Assert.DoesNotContain(slow, Completed);
 			}
 			finally {
 				PythonRuntime.scriptSystem.StopUpdating();
