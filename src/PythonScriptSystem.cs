@@ -279,18 +279,18 @@ namespace dralavex {
 			
 			// set-up python IO
 			using (Py.GIL()) {
-				var sys = Py.CreateScope();
-				dynamic sys_ = sys.Import("sys");
-				dynamic io_ = sys.Import("io");
+				var scope = Py.CreateScope();
+				dynamic sys = scope.Import("sys");
+				dynamic io = scope.Import("io");
 
 				// overwrite stdout/stderr with our own io streams
-				sys_.stdout = m_StdOut.stream;
-				sys_.stderr = m_StdError.stream;
+				sys.stdout = m_StdOut.stream;
+				sys.stderr = m_StdError.stream;
 
 				// replace stdin with a wrapped BytesIO object
-				dynamic stdin = io_.BytesIO();
-				sys_.stdin = io_.TextIOWrapper(stdin, line_buffering: true);
-				m_StdIn = sys_.stdin;
+				dynamic stdin = io.BytesIO();
+				sys.stdin = io.TextIOWrapper(stdin, line_buffering: true);
+				m_StdIn = sys.stdin;
 				
 				stdin.seek(0, 0);
 				
