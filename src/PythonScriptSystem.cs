@@ -446,13 +446,13 @@ namespace dralavex {
 		private IEnumerator ForwardIO() {
 			while (true) {
 				// stream stdout
-				int maxCharacters = (32 * 1024);
+				int maxMessageCount = (32 * 1024);
 				
 				// foward std out
-				m_StdOut.TryRead(maxCharacters);
+				m_StdOut.TryRead(maxMessageCount);
 				
 				// forward std error
-				m_StdError.TryRead(maxCharacters);
+				m_StdError.TryRead(maxMessageCount);
 
 				// read any additional error info (full; see attempt to read stdin)
 				while (m_FullErrorBuffer.TryDequeue(out var errorInfo)) {
@@ -509,17 +509,17 @@ namespace dralavex {
 
 		private void CallFunction(Script inScript, Handle handle, CallbackId inCallbackId, Algebraic.QuickOption<object> arg = default(Algebraic.QuickOption<object>)) {
 			if (m_ScriptConfigObject.callbackTable.TryGetValue(inCallbackId, out var callback)) {
-				UseScript(inScript, handle, callback.stage, (script, callbackId) =>{
+				UseScript(inScript, handle, callback.stage, (script, callbackInfo) =>{
 					// A callback the script does not define, or defines as something not callable,
 					// is skipped without an error.
 					if (script.scope.TryGet(callback.functionName, out var method) && method?.IsCallable() == true)
 					{
 						dynamic inspect = script.scope.Import("inspect");
 						dynamic sig = inspect.signature(method);
-						long x = ((PyObject) sig.parameters).Length();
+						long parameterCount = ((PyObject) sig.parameters).Length();
 						// The argument is passed only when the Python function takes exactly one
 						// parameter; otherwise the function is called with none.
-						if (arg.TryGetValue(out object data) && x == 1)
+						if (arg.TryGetValue(out object data) && parameterCount == 1)
 						{
 							method.Invoke(data.ToPython());
 						}  
