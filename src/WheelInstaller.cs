@@ -89,7 +89,7 @@ namespace dralavex {
                     }
                     
                     return true;
-                } catch (Exception _e) {
+                } catch (Exception) {
                     return false;
                 }
             }
